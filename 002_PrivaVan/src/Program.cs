@@ -1,0 +1,40 @@
+/*
+ * Runs the tray form on an STA thread, letting only one copy run per logon session through a named
+ * mutex.
+ */
+using System;
+using System.Threading;
+using System.Windows.Forms;
+
+namespace PrivaVan
+{
+    static class Program
+    {
+        /// <summary>
+        /// The main entry point for the application.
+        /// </summary>
+        [STAThread]
+        static void Main()
+        {
+            try
+            {
+                using (var mutex = new Mutex(false, "Local\\" + System.Reflection.Assembly.GetExecutingAssembly().GetType().GUID.ToString()))
+                {
+                    // WaitOne with a zero timeout tests the mutex without waiting, so a second
+                    // copy returns at once.
+                    if (!mutex.WaitOne(0, false))
+                        return;
+                    Application.EnableVisualStyles();
+                    Application.SetCompatibleTextRenderingDefault(false);
+                    Application.Run(new Form1());
+                }
+            }
+            catch (Exception ex)
+            {
+                // Any exception that escapes the form is shown in a message box, and the
+                // application then ends.
+                MessageBox.Show(ex.Message, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+        }
+    }
+}
