@@ -18,22 +18,34 @@ namespace PrivaVan
         {
             try
             {
-                using (var mutex = new Mutex(false, "Local\\" + System.Reflection.Assembly.GetExecutingAssembly().GetType().GUID.ToString()))
-                {
-                    // WaitOne with a zero timeout tests the mutex without waiting, so a second
-                    // copy returns at once.
-                    if (!mutex.WaitOne(0, false))
-                        return;
-                    Application.EnableVisualStyles();
-                    Application.SetCompatibleTextRenderingDefault(false);
-                    Application.Run(new Form1());
-                }
+                // Finds the Zenvato API in the program folder named by the Zenvato INI file; a
+                // missing file, key or folder throws to the message box below.
+                Sage.Zenvato.API.Resolver.AssemblyInitializer.Initialize();
+                Run();
             }
             catch (Exception ex)
             {
                 // Any exception that escapes the form is shown in a message box, and the
                 // application then ends.
                 MessageBox.Show(ex.Message, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+        }
+
+        /// <summary>
+        /// Kept apart from Main: the runtime loads the Zenvato API types that Form1 uses when it
+        /// compiles this method, which must come after the resolver is attached.
+        /// </summary>
+        static void Run()
+        {
+            using (var mutex = new Mutex(false, "Local\\" + System.Reflection.Assembly.GetExecutingAssembly().GetType().GUID.ToString()))
+            {
+                // WaitOne with a zero timeout tests the mutex without waiting, so a second
+                // copy returns at once.
+                if (!mutex.WaitOne(0, false))
+                    return;
+                Application.EnableVisualStyles();
+                Application.SetCompatibleTextRenderingDefault(false);
+                Application.Run(new Form1());
             }
         }
     }
