@@ -87,6 +87,18 @@ namespace PrivaVan.Tests
             Assert.Equal(12.5m, (decimal)order.Attribute("freight"));
             Assert.Equal("Tracking : 1Z999\rLeave at dock\r", (string)order.Attribute("note"));
 
+            // The same number in another company is that company's order, not the cached one.
+            XDocument data = XDocument.Load(m_program.Installation.DataFile);
+            XElement other = new XElement(data.Root.Element("company"));
+            other.SetAttributeValue("name", "Kestrel West");
+            data.Root.Add(other);
+            data.Save(m_program.Installation.DataFile);
+            m_program.Send("update-other-company", "<opencompany><name>Kestrel West</name></opencompany>");
+            m_program.Send("update-other", "<updatesalesorder><orderno>10002</orderno><trackno>2Z</trackno></updatesalesorder>");
+            Assert.Equal(new[] { "Tracking : 1Z999\rLeave at dock\r", "Tracking : 1Z999\rLeave at dock\rTracking : 2Z\r" },
+                XDocument.Load(m_program.Installation.DataFile).Descendants("salesorder")
+                    .Where(element => (string)element.Attribute("reference") == "10002").Select(element => (string)element.Attribute("note")));
+
             XmlDocument unknown = m_program.Send("update-unknown", "<updatesalesorder><orderno>55555</orderno><totchg>1</totchg></updatesalesorder>");
             Assert.NotNull(unknown.SelectSingleNode("/result/error"));
         }

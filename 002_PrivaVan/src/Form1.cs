@@ -50,7 +50,8 @@ namespace PrivaVan
         }
         /// <summary>
         /// Sales order last found by LoadSalesOrder; it stays set from one file to the next, so
-        /// updatesalesorder reuses it without a new query when the order number matches.
+        /// updatesalesorder reuses it without a new query when the order number matches. Opening a
+        /// company or a failed update clears it.
         /// </summary>
         private static Sage.Zenvato.API.SalesOrder m_SalesOrder;
         /// <summary>
@@ -470,8 +471,8 @@ namespace PrivaVan
                                                 xmlOut.DocumentElement.AppendChild(xn);
                                             }
                                             // All the edits are written in one Save; if it throws,
-                                            // the catch adds an error element and m_SalesOrder in
-                                            // memory still holds the edits.
+                                            // the catch adds an error element and drops
+                                            // m_SalesOrder, so the next update loads it again.
                                             m_SalesOrder.Save();
                                             // Setting InnerText on the root removes every child
                                             // added above, including the filter, ordercount and
@@ -493,6 +494,8 @@ namespace PrivaVan
                                         xn = xmlOut.CreateNode("element", "error", "");
                                         xn.InnerText = ex.Message;
                                         xmlOut.DocumentElement.AppendChild(xn);
+                                        // Edits that were not saved are not kept for the next update.
+                                        m_SalesOrder = null;
                                     }
                                 }; break;
                             case "exit":
@@ -546,6 +549,7 @@ namespace PrivaVan
         {
             // Hides the tray icon on close so it does not stay behind in the notification area.
             notifyIcon1.Visible = false;
+            CloseCompany();
         }
 
         /// <summary>
@@ -578,6 +582,7 @@ namespace PrivaVan
             {
                 if (Session != null)
                 {
+                    CloseCompany();
                     CloseSession();
                 }
                 Session = new ZenvatoSession();
@@ -646,8 +651,11 @@ namespace PrivaVan
                 AuthorizationResult grantedAccessLevel = Session.RequestAccess(companyId);
                 if (grantedAccessLevel == AuthorizationResult.Granted)
                 {
-                    // create company context
+                    // create company context, closing the previous company and dropping the order
+                    // cached from it
+                    CloseCompany();
                     m_Company = Session.Open(companyId);
+                    m_SalesOrder = null;
 
                     Console.WriteLine("Successfully connected to " + companyId.CompanyName);
                     xmlOut.DocumentElement.InnerText = "Successfully connected to " + companyId.CompanyName;
