@@ -54,6 +54,7 @@ namespace PrivaVan.Tests
             File.WriteAllText(Path.Combine(folder, "report.xml"), "");
             File.WriteAllText(Path.Combine(folder, "report(1).xml"), "");
             Assert.Equal(folder + @"\report(2).xml", Form1.GetNextFileName(folder, "report", "xml"));
+            Assert.Equal(folder + @"\report(2).xml", Form1.GetNextFileName(folder, "report.xml"));
             Directory.Delete(folder, true);
         }
     }

@@ -778,7 +778,7 @@ namespace PrivaVan
         /// Builds the path of the first free numbered name: Path\Filename.Extension, then
         /// Filename(1), Filename(2) and so on. For example, with Filename report and Extension xml,
         /// if report.xml and report(1).xml exist it returns report(2).xml. When Extension is
-        /// omitted it takes the text after the last dot in Filename and leaves Filename as given.
+        /// omitted it takes the text after the last dot in Filename and strips it from Filename.
         /// </summary>
         public static string GetNextFileName(string Path, string Filename, string Extension = null)
         {
@@ -792,7 +792,10 @@ namespace PrivaVan
                 // Requiring the dot at index 1 or later means a name that only starts with a dot,
                 // such as .config, gets no extension.
                 if (Filename.LastIndexOf(".") >= 1)//1 or you get an index error if the first character is the .
+                {
                     Extension = Filename.Substring(Filename.LastIndexOf(".") + 1);
+                    Filename = Filename.Substring(0, Filename.LastIndexOf("."));
+                }
             }
             // The counter only grows until a free name is found; the check and the caller's later
             // use of the name are separate steps.
