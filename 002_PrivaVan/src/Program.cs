@@ -3,8 +3,12 @@
  * mutex.
  */
 using System;
+using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
+
+// Names the mutex that lets only one copy of this program run.
+[assembly: Guid("097f5618-f3de-4986-a37a-44423b06e8a4")]
 
 namespace PrivaVan
 {
@@ -37,7 +41,7 @@ namespace PrivaVan
         /// </summary>
         static void Run()
         {
-            using (var mutex = new Mutex(false, "Local\\" + System.Reflection.Assembly.GetExecutingAssembly().GetType().GUID.ToString()))
+            using (var mutex = new Mutex(false, "Local\\" + ((GuidAttribute)Attribute.GetCustomAttribute(System.Reflection.Assembly.GetExecutingAssembly(), typeof(GuidAttribute))).Value))
             {
                 // WaitOne with a zero timeout tests the mutex without waiting, so a second
                 // copy returns at once.
