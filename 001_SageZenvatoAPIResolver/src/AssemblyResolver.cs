@@ -178,8 +178,11 @@ namespace Sage.Zenvato.API.Resolver
             if( candAssemblyName.FullName == reqAssemblyName.FullName )
             {
               Trace.WriteLine( "Sage.Zenvato.API.Resolver - Assembly FullName values match exactly.  Assembly accepted." );
-              // LoadFrom loads into the execution context even for reflection-only requests.
-              assembly = Assembly.LoadFrom( candidatePath );
+              // A reflection-only assembly's dependency is loaded reflection-only as well.
+              if( (args.RequestingAssembly != null) && args.RequestingAssembly.ReflectionOnly )
+                assembly = Assembly.ReflectionOnlyLoadFrom( candidatePath );
+              else
+                assembly = Assembly.LoadFrom( candidatePath );
               break;
             }
             else
