@@ -48,7 +48,7 @@ namespace PrivaVan.Tests
             return response;
         }
 
-        public static void Wait(Func<bool> condition)
+        private static void Wait(Func<bool> condition)
         {
             for (int i = 0; i < 300 && !condition(); i++)
                 Thread.Sleep(100);

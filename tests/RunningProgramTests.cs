@@ -81,14 +81,13 @@ namespace PrivaVan.Tests
             Assert.Equal("<result>success</result>", response.OuterXml);
             Assert.Equal("410.50", m_program.Send("update-read", "<getsalesorder><orderno>10002</orderno></getsalesorder>")
                 .SelectSingleNode("/result/amount").InnerText);
-            XElement order = XDocument.Load(m_program.Installation.DataFile).Descendants("salesorder")
-                .Single(element => (string)element.Attribute("reference") == "10002");
+            XDocument data = XDocument.Load(m_program.Installation.DataFile);
+            XElement order = data.Descendants("salesorder").Single(element => (string)element.Attribute("reference") == "10002");
             Assert.StartsWith("2026-12-24", (string)order.Attribute("shipdate"));
             Assert.Equal(12.5m, (decimal)order.Attribute("freight"));
             Assert.Equal("Tracking : 1Z999\rLeave at dock\r", (string)order.Attribute("note"));
 
             // The same number in another company is that company's order, not the cached one.
-            XDocument data = XDocument.Load(m_program.Installation.DataFile);
             XElement other = new XElement(data.Root.Element("company"));
             other.SetAttributeValue("name", "Kestrel West");
             data.Root.Add(other);
