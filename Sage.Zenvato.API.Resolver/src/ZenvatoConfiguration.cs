@@ -55,8 +55,8 @@ namespace Sage.Zenvato.API.Resolver
     {
       get
       {
-        // Both tests are the same; an empty cached value causes the file to be read again.
-        if( string.IsNullOrEmpty( s_programPath ) && string.IsNullOrEmpty( s_programPath ) )
+        // An empty cached value causes the file to be read again.
+        if( string.IsNullOrEmpty( s_programPath ) )
         { s_programPath = GetProgramPathFromINI(); }
         return s_programPath;
       }
