@@ -179,7 +179,7 @@ namespace PrivaVan
                     }
                     catch (Exception ex)
                     {
-                        LOG.LogError(string.Format("Invalid xml."));
+                        LOG.LogError("Invalid xml.");
                         LOG.LogDebug(ex.ToString());
                         LOG.LogDebug(File.ReadAllText(file.FullName));
                         // After a parse failure xmlIn has no DocumentElement, so the switch is
@@ -784,7 +784,6 @@ namespace PrivaVan
         {
             int iCounter = 0;
             string iCounterStr = "";
-            string Paren = "";
             //Extract the Extension from the filename first if parameter isn't supplied
             if (Extension == null)
             {
@@ -801,9 +800,8 @@ namespace PrivaVan
             // use of the name are separate steps.
             while (File.Exists(Path + @"\" + Filename + iCounterStr + "." + Extension))
             {
-                Paren = "(";
                 iCounter++;
-                iCounterStr = Paren + iCounter.ToString().Trim() + ")";
+                iCounterStr = "(" + iCounter.ToString() + ")";
             }
             return Path + @"\" + Filename + iCounterStr + "." + Extension;
         }
