@@ -43,7 +43,7 @@ namespace PrivaVan
         /// lists orders through its factories and getsalesorder loads customers through it.
         /// </summary>
         private static Sage.Zenvato.API.Company m_companyContext;
-        public static Company m_Company
+        public static Company Company
         {
             get { return m_companyContext; }
             set { m_companyContext = value; }
@@ -620,7 +620,7 @@ namespace PrivaVan
         {
             try
             {
-                // Only an active session is ended; m_Company is not closed here.
+                // Only an active session is ended; Company is not closed here.
                 if ((m_apiSession != null) && (Session.SessionActive))
                 {
                     Session.End();
@@ -654,7 +654,7 @@ namespace PrivaVan
                     // create company context, closing the previous company and dropping the order
                     // cached from it
                     CloseCompany();
-                    m_Company = Session.Open(companyId);
+                    Company = Session.Open(companyId);
                     m_SalesOrder = null;
 
                     Console.WriteLine("Successfully connected to " + companyId.CompanyName);
@@ -665,7 +665,7 @@ namespace PrivaVan
                     DisplayError("Unable to connect to the company due to insufficient authorization.\r\n" +
                         "Your current access status is:\r\n" + grantedAccessLevel.ToString(), null);
                     // The refused access level is added to the response as an error element, and
-                    // the company in m_Company is left as it was.
+                    // Company is left as it was.
                     xn = xmlOut.CreateNode("element", "error", "");
                     xn.InnerText = "Unable to connect to the company due to insufficient authorization. " +
                         "Your current access status is:" + grantedAccessLevel.ToString();
@@ -695,9 +695,9 @@ namespace PrivaVan
         {
             try
             {
-                if (m_Company != null)
+                if (Company != null)
                 {
-                    m_Company.Close();
+                    Company.Close();
                 }
             }
             catch (ZenvatoException ex)
@@ -733,7 +733,7 @@ namespace PrivaVan
                     xn = xmlOut.CreateNode("element", "filter", "");
                     xn.InnerText = filterExpression.ToString();
                     xmlOut.DocumentElement.AppendChild(xn);
-                    SalesOrderList salesOrders = Form1.m_Company.Factories.SalesOrderFactory.List();
+                    SalesOrderList salesOrders = Form1.Company.Factories.SalesOrderFactory.List();
                     LoadModifiers modifiers = LoadModifiers.Create();
                     modifiers.Filters = filterExpression;
                     salesOrders.Load(modifiers);
