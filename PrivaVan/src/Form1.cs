@@ -427,28 +427,28 @@ namespace PrivaVan
                                             xmlOut.DocumentElement.AppendChild(xn);
                                             string strVal;
                                             strVal = XmlReadXPath(xmlIn, "/updatesalesorder/shipdate");
-                                            DateTime dt;
+                                            DateTime shipDate;
                                             // DateTime.TryParse uses the current culture; a
                                             // missing or unparseable shipdate leaves the ship date
                                             // unchanged, and a parsed one is echoed as MM/dd/yyyy.
-                                            if (DateTime.TryParse(strVal, out dt))
+                                            if (DateTime.TryParse(strVal, out shipDate))
                                             {
-                                                m_SalesOrder.ShipDate = dt;
+                                                m_SalesOrder.ShipDate = shipDate;
                                                 xn = xmlOut.CreateNode("element", "shipdate", "");
-                                                xn.InnerText = dt.ToString("MM/dd/yyyy");
+                                                xn.InnerText = shipDate.ToString("MM/dd/yyyy");
                                                 xmlOut.DocumentElement.AppendChild(xn);
                                             }
                                             strVal = XmlReadXPath(xmlIn, "/updatesalesorder/totchg");
-                                            decimal dd;
+                                            decimal freightAmount;
                                             // totchg sets FreightAmount; a missing or non-numeric
                                             // value leaves freight unchanged, and a parsed one is
                                             // echoed with two decimals, for example 12.5 becomes
                                             // 12.50.
-                                            if (decimal.TryParse(strVal, out dd))
+                                            if (decimal.TryParse(strVal, out freightAmount))
                                             {
-                                                m_SalesOrder.FreightAmount = dd;
+                                                m_SalesOrder.FreightAmount = freightAmount;
                                                 xn = xmlOut.CreateNode("element", "freightamount", "");
-                                                xn.InnerText = dd.ToString("0.00");
+                                                xn.InnerText = freightAmount.ToString("0.00");
                                                 xmlOut.DocumentElement.AppendChild(xn);
                                             }
                                             strVal = XmlReadXPath(xmlIn, "/updatesalesorder/trackno");
